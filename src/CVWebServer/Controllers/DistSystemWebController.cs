@@ -1,14 +1,8 @@
-using AppUtility;
-using CommonMessages;
-using CVBizLogicCore;
-using CVCloudLogicCoreWinService;
 using CVCoreCommonFunctions;
-using CVCredentialManager;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
-using TaskMgrSyncData;
 
 namespace GALLANIX.WebServer.Controllers
 {
