@@ -55,6 +55,11 @@ namespace CVWebServer.Tests
             return (await Send(HttpMethod.Post, "ClientGroups", sBody))["response"];
         }
 
+        async Task<JsonNode> SaveGroupInfo(JsonNode group)
+        {
+            return await Save(new JsonObject { ["distSystemClientGroupInfo"] = group.DeepClone() }.ToJsonString());
+        }
+
         async Task<JsonNode> FindGroup(string sName)
         {
             JsonArray groups = (await Send(HttpMethod.Get, "ClientGroups"))["distSystemClientGroupInfoList"].AsArray();
@@ -122,13 +127,13 @@ namespace CVWebServer.Tests
             JsonNode group = await CreateGroup("Saved");
             App(group, 301)["operationType"] = "eUpdate";
             App(group, 301)["properties"][0]["value"] = "new.example.com";
-            Assert.Equal(0, (int)(await Save(new JsonObject { ["distSystemClientGroupInfo"] = group.DeepClone() }.ToJsonString()))["errorCode"]);
+            Assert.Equal(0, (int)(await SaveGroupInfo(group))["errorCode"]);
 
             group = await FindGroup("Saved");
             Assert.Equal("new.example.com", Property(App(group, 301), "Website Name"));
             App(group, 81)["operationType"] = "eUpdate";
             App(group, 81)["properties"][0]["value"] = "payroll2";
-            Assert.Equal(0, (int)(await Save(new JsonObject { ["distSystemClientGroupInfo"] = group.DeepClone() }.ToJsonString()))["errorCode"]);
+            Assert.Equal(0, (int)(await SaveGroupInfo(group))["errorCode"]);
 
             group = await FindGroup("Saved");
             Assert.Equal("payroll2", Property(App(group, 81), "Database Name"));
@@ -137,7 +142,7 @@ namespace CVWebServer.Tests
                 app["operationType"] = "eDelete";
             }
 
-            Assert.Equal(0, (int)(await Save(new JsonObject { ["distSystemClientGroupInfo"] = group.DeepClone() }.ToJsonString()))["errorCode"]);
+            Assert.Equal(0, (int)(await SaveGroupInfo(group))["errorCode"]);
             Assert.Null(await FindGroup("Saved"));
 
             await Save(SaveBody("\"clientGroupName\":\"Later\"", WebsiteApp("later.example.com")));
