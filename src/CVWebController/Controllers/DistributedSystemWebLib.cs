@@ -300,15 +300,13 @@ namespace GALLANIX.WebServer.Controllers
 
             AppMsg.PerformClientGroupReq performClientGroupReq = new AppMsg.PerformClientGroupReq();
             AppMsg.ClientGroupInfo clientGroupInfo = new AppMsg.ClientGroupInfo();
-            AppMsg.ClientGroupInfo clientGroupDetail = new AppMsg.ClientGroupInfo();
 
             performClientGroupReq.clientGroupOperationType = AppMsg.ClientGroupOperationType.eCREATE;
             
             clientGroupInfo.clientGroup = distributedSystemClientGroupInfo.clientGroup;
             clientGroupInfo.isDistributedSystemClientGroup = true;
 
-            clientGroupDetail = clientGroupInfo;
-            performClientGroupReq.clientGroupDetail = clientGroupDetail;
+            performClientGroupReq.clientGroupDetail = clientGroupInfo;
 
             sXmlReq = XMLEncoder.encode(performClientGroupReq);
 
@@ -345,7 +343,6 @@ namespace GALLANIX.WebServer.Controllers
 
             AppMsg.PerformClientGroupReq performClientGroupReq = new AppMsg.PerformClientGroupReq();
             AppMsg.ClientGroupInfo clientGroupInfo = new AppMsg.ClientGroupInfo();
-            AppMsg.ClientGroupInfo clientGroupDetail = new AppMsg.ClientGroupInfo();
 
             performClientGroupReq.clientGroupOperationType = AppMsg.ClientGroupOperationType.eADDASSOC;
 
@@ -353,8 +350,7 @@ namespace GALLANIX.WebServer.Controllers
             clientGroupInfo.isDistributedSystemClientGroup = true;
             clientGroupInfo.associatedClients = listClientGroupAssociation;
 
-            clientGroupDetail = clientGroupInfo;
-            performClientGroupReq.clientGroupDetail = clientGroupDetail;
+            performClientGroupReq.clientGroupDetail = clientGroupInfo;
 
             sXmlReq = XMLEncoder.encode(performClientGroupReq);
 
