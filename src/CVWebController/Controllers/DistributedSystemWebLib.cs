@@ -31,7 +31,7 @@ namespace GALLANIX.WebServer.Controllers
             string sClientName = "";
             int nAppTypeId = 0;
             bool bAppInfoListValidated = false;
-            bool bTermCloudClientExists = false;
+            bool bClientDeleted = false;
             int nInstanceId = 0;
             string sInstanceName = "";
             List<CvEntitiesMsg.ClientEntity> listClientGroupAssociation = new List<CvEntitiesMsg.ClientEntity>();
@@ -233,7 +233,7 @@ namespace GALLANIX.WebServer.Controllers
                                     return response;
                                 }
 
-                                bTermCloudClientExists = true;
+                                bClientDeleted = true;
                                 break;
                         }
                     }
@@ -256,7 +256,7 @@ namespace GALLANIX.WebServer.Controllers
                     return response;
                 }
 
-                if (bTermCloudClientExists)
+                if (bClientDeleted)
                 {
                     bool? bDeleteClientGroupFlag = null;
 
@@ -1442,9 +1442,9 @@ namespace GALLANIX.WebServer.Controllers
 
                     if (createTaskResp.isjobIdsSet && createTaskResp.jobIds.Count > 0)
                     {
-                        foreach (string nJobId in createTaskResp.jobIds)
+                        foreach (string sJobId in createTaskResp.jobIds)
                         {
-                            Logger.Write(Severity.LOG_LEVEL_DEBUG, "Successfully submitted a job [" + nJobId + "]. ");
+                            Logger.Write(Severity.LOG_LEVEL_DEBUG, "Successfully submitted a job [" + sJobId + "]. ");
                         }
 
                         return true;
@@ -1522,11 +1522,11 @@ namespace GALLANIX.WebServer.Controllers
 
             try
             {
-                foreach (AppMsg.NameValueMap name in properties)
+                foreach (AppMsg.NameValueMap property in properties)
                 {
-                    if (name.name == sPropertyName)
+                    if (property.name == sPropertyName)
                     {
-                        sVal = name.value;
+                        sVal = property.value;
                         break;
                     }
                 }
@@ -1545,11 +1545,11 @@ namespace GALLANIX.WebServer.Controllers
 
             try
             {
-                foreach (AppMsg.DistributedSystemCredential name in credentials)
+                foreach (AppMsg.DistributedSystemCredential distributedSystemCredential in credentials)
                 {
-                    if (name.isuserPropertyNameSet && name.ispwdPropertyNameSet && name.isuserPasswordSet && name.userPropertyName == sUserPropertyName && name.pwdPropertyName == sPwdPropertyName)
+                    if (distributedSystemCredential.isuserPropertyNameSet && distributedSystemCredential.ispwdPropertyNameSet && distributedSystemCredential.isuserPasswordSet && distributedSystemCredential.userPropertyName == sUserPropertyName && distributedSystemCredential.pwdPropertyName == sPwdPropertyName)
                     {
-                        credential = name.userPassword;
+                        credential = distributedSystemCredential.userPassword;
                         break;
                     }
                 }
