@@ -83,11 +83,11 @@ namespace GALLANIX.WebServer.Controllers
         }
 
         /// <summary>
-        /// Get Azure AD Member Servers
+        /// Get Access Nodes
         /// </summary>
         /// <param name="appTypeId"></param>
         [HttpGet("DistributedSystem/AccessNodes")]
-        public IActionResult GetAzureADMemberServers(int appTypeId)
+        public IActionResult GetDistributedSystemAccessNodes(int appTypeId)
         {
             return Ok(new Handlers.DistSystemWebHandler().GetDistributedSystemAccessNodes(nLoggedInUserId, appTypeId));
         }
